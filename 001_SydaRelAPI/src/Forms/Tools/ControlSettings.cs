@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace SydaRel.API.Forms.Tools
+{
+    /// <summary>
+    /// Saves a form's position and size and chosen controls' values in the user's application
+    /// registry key, loading them on Load and saving them on FormClosed.
+    /// </summary>
+    public class ControlSettings
+    {
+        Form c;
+        string baseControlName;
+        string baseKeyName;
+        List<Control> textControls = new List<Control>();
+        FormClosedEventHandler handler1 = null;
+        EventHandler handler2 = null;
+        public ControlSettings() : this(null)
+        {
+        }
+        public ControlSettings(Form control)
+            : this(control, "")
+        {
+        }
+        public ControlSettings(Form control, string baseControlName)
+        {
+            if (control != null)
+            {
+                c = control;
+                this.baseControlName = baseControlName;
+                // Keys are prefixed with the form type and the given base name, so two instances
+                // on the same form type need different base names.
+                baseKeyName = c.GetType().FullName + "_" + baseControlName + "_";
+                handler1 = new FormClosedEventHandler(c_FormClosed);
+                c.FormClosed += handler1;
+                handler2 = new EventHandler(c_Load);
+                c.Load += handler2;
+            }
+            else
+            {
+                // Without a form no events are hooked; LoadSettings and SaveSettings must be
+                // called directly and only control values are stored.
+                baseKeyName = "AnonymousSettings_";
+            }
+        }
+        public void AddControlText(Control c)
+        {
+            AddControl(c);
+        }
+        public void AddControl(Control c)
+        {
+            // The parent's type name is part of the key, so a control must already have a parent.
+            if (c.Parent == null)
+            {
+                throw new System.InvalidOperationException("Control should be added to the control list of the form or some another control.");
+            }
+            textControls.Add(c);
+        }
+        void c_Load(object sender, EventArgs e)
+        {
+            // Holding Alt alone while the form loads skips loading, leaving designer defaults.
+            if (Control.ModifierKeys == Keys.Alt)
+            {
+                return;
+            }
+            LoadSettings();
+        }
+
+        void c_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            SaveSettings();
+            if (c != null)
+            {
+                // Handlers are removed after saving so the form no longer keeps this object alive.
+                c.FormClosed -= handler1;
+                c.Load -= handler2;
+            }
+        }
+        public void LoadSettings()
+        {
+            RegistryKey rk = Application.UserAppDataRegistry;
+            object o;
+            if (c != null)
+            {
+                o = rk.GetValue(baseKeyName + "Top");
+                if (o is int) c.Top = (int)o;
+                o = rk.GetValue(baseKeyName + "Left");
+                if (o is int) c.Left = (int)o;
+                o = rk.GetValue(baseKeyName + "Height");
+                if (o is int) c.Height = (int)o;
+                o = rk.GetValue(baseKeyName + "Width");
+                if (o is int) c.Width = (int)o;
+                // A form restored past the working area is moved back 10 pixels inside it so it
+                // stays reachable.
+                if (c.Top > SystemInformation.WorkingArea.Height) c.Top = SystemInformation.WorkingArea.Height - 10;
+                if (c.Left > SystemInformation.WorkingArea.Width) c.Left = SystemInformation.WorkingArea.Width - 10;
+            }
+
+            foreach (Control editor in textControls)
+            {
+                o = rk.GetValue(baseKeyName + editor.Parent.GetType().FullName + "_" + editor.Name + "_TEXT");
+                if (o is string)
+                {
+                    if (editor is CheckBox)
+                    {
+                        (editor as CheckBox).Checked = bool.Parse(o as string);
+                    }
+                    else
+                    {
+                        editor.Text = o as string;
+                    }
+                }
+            }
+        }
+        public void SaveSettings()
+        {
+            RegistryKey rk = Application.UserAppDataRegistry;
+            // Position is saved only when it looks real: not far off-screen and not collapsed.
+            if (c != null && c.Top > -100 && c.Left > -100 && c.Width > 10 && c.Height > 10)
+            {
+                rk.SetValue(baseKeyName + "Top", c.Top);
+                rk.SetValue(baseKeyName + "Left", c.Left);
+                rk.SetValue(baseKeyName + "Height", c.Height);
+                rk.SetValue(baseKeyName + "Width", c.Width);
+            }
+
+            foreach (Control editor in textControls)
+            {
+                string key = baseKeyName + editor.Parent.GetType().FullName + "_" + editor.Name + "_TEXT";
+                if (editor is CheckBox)
+                {
+                    rk.SetValue(key, (editor as CheckBox).Checked.ToString());
+                }
+                else
+                {
+                    rk.SetValue(key, editor.Text);
+                }
+            }
+        }
+    }
+}

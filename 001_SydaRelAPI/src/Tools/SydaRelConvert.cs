@@ -1,0 +1,59 @@
+using System;
+using SydaRel.API.Diagnostics;
+using SydaRel.API.Reflection;
+using System.Web;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace SydaRel.API.Tools
+{
+    /// <summary>
+    /// Функции преобразования
+    /// </summary>
+    public class SydaRelConvert
+    {
+        private SydaRelConvert() { }
+        public static string ToSortableTime(DateTime v)
+        {
+            // Year-first, fixed-width digits so plain text sorting matches time order.
+            string sortableString = v.ToString("yyyy-MM-dd HH:mm:ss");
+            return sortableString;
+        }
+        public static string ToSortableDate(DateTime v)
+        {
+            string sortableString = v.ToString("yyyy-MM-dd");
+            return sortableString;
+        }
+
+        public static DateTime ParseSortableTime(string t)
+        {
+            // Surrounding spaces are trimmed; the format must match exactly, with invariant
+            // culture so the local calendar and separators do not matter.
+            return DateTime.ParseExact(t.Trim(),
+                "yyyy-MM-dd HH:mm:ss",
+                CultureInfo.InvariantCulture,
+                DateTimeStyles.NoCurrentDateDefault);
+        }
+
+
+        public static byte SwapByte(byte source)
+        {
+            unchecked
+            {
+                byte v = source;
+                // Reverses bit order: bit 7 becomes bit 0 and so on. Example: 0x01 gives 0x80,
+                // 0x06 gives 0x60.
+                byte result =
+                    (byte)((v & 0x80) >> 7 |
+                    (v & 0x40) >> 5 |
+                    (v & 0x20) >> 3 |
+                    (v & 0x10) >> 1 |
+                    (v & 0x08) << 1 |
+                    (v & 0x04) << 3 |
+                    (v & 0x02) << 5 |
+                    (v & 0x01) << 7);
+                return result;
+            }
+        }
+    }
+}
