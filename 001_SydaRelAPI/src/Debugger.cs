@@ -436,7 +436,7 @@ namespace SydaRel.API
         	string text = e.ToString();
         	
         	string fileName = "c:\\__dump_sydarel_"
-        		+ DateTime.Now.ToString().Replace(".", "_").Replace(":", "_").Replace("-", "_").Replace(" ", "_") + ".log";
+        		+ DateTime.Now.ToString().Replace(".", "_").Replace(":", "_").Replace("-", "_").Replace("/", "_").Replace(" ", "_") + ".log";
 
         	string message = String.Format(
         		"\r\n" +

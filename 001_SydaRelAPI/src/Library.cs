@@ -24,6 +24,17 @@ namespace SydaRel.API
 		}
 
 		/// <summary>
+		/// True when running under Mono.
+		/// </summary>
+		public static bool RuntimeIsMono
+		{
+			get
+			{
+				return Type.GetType("Mono.Runtime") != null;
+			}
+		}
+
+		/// <summary>
 		/// Call to initialize the library.
 		/// </summary>
 		public static void Init()

@@ -276,6 +276,10 @@ namespace VisualData {
                     } finally { System.Threading.Thread.CurrentThread.Priority = old; } // release thread priority lowering
                 }
         }
+        public Graph() {
+            InitializeComponent();
+        }
+
         public override void ApplyControlParameters() {
             hScrollBar1.Visible = false;
             vScrollBar1.Visible = false;

@@ -101,7 +101,7 @@ namespace SydaRel.API.ClassManagement
 					throw new ApplicationException("Please specify assembly file location or load assembly directly from file.");
 				}
 
-				location = location.Substring("file:///".Length);
+				location = new Uri(location).LocalPath;
 			}
 			Module[] ml = assembly.GetModules();
 			if(ml.Length > 1)

@@ -8,7 +8,6 @@ using SydaRel.API.Web.Server;
 using SydaRel.API.IO;
 using SydaRel.API.Debug;
 using SydaRel.API.Web;
-using SydaRel.API.Web.Client;
 
 namespace SydaRel.API.Forms
 {

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace SydaRel.API.IO
 {
-	public class Tools
+	public static class Tools
 	{
         /// <summary>
         /// Читает указанное количество байт с указанного смещения из файла и возвращает их в виде массива байт.
@@ -73,7 +73,7 @@ namespace SydaRel.API.IO
             }
         }
 
-        public static long GetFileSize(String path)
+        public static long GetFileSize(this String path)
         {
             FileStream inFile = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             try

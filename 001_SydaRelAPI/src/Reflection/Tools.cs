@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Reflection;
 using System.Collections;
-using SydaRel.API.Diagnostics;
 
 namespace SydaRel.API.Reflection
 {
@@ -78,7 +77,8 @@ namespace SydaRel.API.Reflection
             foreach (Assembly asm in appAssembly)
             {
                 DateTime ftime = DateTime.MinValue;
-                FileStream[] s = asm.GetFiles();
+                // A dynamic assembly has no files.
+                FileStream[] s = asm.IsDynamic ? new FileStream[0] : asm.GetFiles();
                 foreach (FileStream fs in s)
                 {
                     string fname = fs.Name;

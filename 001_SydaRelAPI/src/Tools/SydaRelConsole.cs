@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using SydaRel.API.IO;
 using SydaRel.API.Threading;
 using SydaRel.API.Debug;

@@ -1,5 +1,4 @@
 using System;
-using SydaRel.API.Diagnostics;
 using SydaRel.API.Reflection;
 using System.Web;
 using System.Globalization;
@@ -10,16 +9,15 @@ namespace SydaRel.API.Tools
     /// <summary>
     /// Функции преобразования
     /// </summary>
-    public class SydaRelConvert
+    public static class SydaRelConvert
     {
-        private SydaRelConvert() { }
-        public static string ToSortableTime(DateTime v)
+        public static string ToSortableTime(this DateTime v)
         {
             // Year-first, fixed-width digits so plain text sorting matches time order.
             string sortableString = v.ToString("yyyy-MM-dd HH:mm:ss");
             return sortableString;
         }
-        public static string ToSortableDate(DateTime v)
+        public static string ToSortableDate(this DateTime v)
         {
             string sortableString = v.ToString("yyyy-MM-dd");
             return sortableString;

@@ -1,13 +1,9 @@
 using System;
 namespace SydaRel.API.Tools
 {
-	public class SydaRelHtml
+	public static class SydaRelHtml
 	{
-		private SydaRelHtml()
-		{
-		}
-
-		public static string MaskHtmlSpecialChars(string source)
+		public static string MaskHtmlSpecialChars(this string source)
 		{
 			// Null input gives an empty string rather than an exception.
 			if(source == null) return string.Empty;

@@ -5,7 +5,6 @@ using SydaRel.API.Xml;
 using SydaRel.API.Tools;
 using SydaRel.API.Reflection;
 using SydaRel.API.Threading;
-using SydaRel.API.Diagnostics;
 using System.Diagnostics;
 namespace SydaRel.API.Debug.Writers {
 	public class FileLogWriter: EventWriterBase {
