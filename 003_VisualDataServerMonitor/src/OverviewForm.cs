@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Collections;
 
 using SydaRel.API.Forms;
-using SydaRel.API.Library;
+using SydaRel.API;
 using SydaRel.API.CustomerFeedback;
 using System.Threading;
 

@@ -6,7 +6,6 @@ using SydaRel.API.Forms;
 using VisualData;
 using VisualData.ServerPerformance;
 using System.Drawing;
-using VisualData.ServerPerformance.DataSerialization;
 using SydaRel.API.Threading;
 
 namespace VisualDataServerMonitor
@@ -203,7 +202,7 @@ namespace VisualDataServerMonitor
 							// file forces a full resync.
 							if (tDataStoreFile.Length > Config.DataFileSizeMaxKb * 1024)
 							{
-								Tools.TrimFile(tDataStoreFilename, Config.DataFileSizeTrimToKb, true);
+								VisualData.Tools.TrimFile(tDataStoreFilename, Config.DataFileSizeTrimToKb, true);
 							}
 							else if (tDataStoreFile.Length == 0)
 								forceFullSync = true;						}
