@@ -257,7 +257,7 @@ public class MonitorTests
         Func<bool> red = () => Ui(f =>
         {
             A.Graph.GraphObject.InvalidateAreaCache(Rectangle.Empty, false);
-            Bitmap cache = (Bitmap)typeof(AreaCacheControl).GetField("areaCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(A.Graph.GraphObject);
+            Bitmap cache = Helpers.Cache(A.Graph.GraphObject);
             for (int x = 0; x < cache.Width; x++)
                 for (int y = 0; y < cache.Height; y++)
                     if (cache.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) return true;

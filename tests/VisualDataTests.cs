@@ -126,11 +126,6 @@ public class VisualDataTests
         Assert.False(graph.AccessDeniedReading);
     }
 
-    static Bitmap Cache(Graph g)
-    {
-        return (Bitmap)typeof(AreaCacheControl).GetField("areaCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
-    }
-
     static HashSet<Color> Colours(Bitmap b)
     {
         HashSet<Color> seen = new HashSet<Color>();
@@ -163,7 +158,7 @@ public class VisualDataTests
             g.ScrollToRight();
             Application.DoEvents();
             Assert.False(block.LabelStatus.Visible);
-            Bitmap cache = Cache(g);
+            Bitmap cache = Helpers.Cache(g);
             HashSet<Color> seen = Colours(cache);
             Assert.Contains(Color.FromArgb(170, 170, 170), seen);
             Assert.Contains(Color.FromArgb(197, 193, 186), seen);
@@ -174,7 +169,7 @@ public class VisualDataTests
 
             g.AccessDeniedReading = true;
             g.InvalidateAreaCache(Rectangle.Empty, false);
-            Assert.DoesNotContain(Color.Red, Colours(Cache(g)));
+            Assert.DoesNotContain(Color.Red, Colours(Helpers.Cache(g)));
             form.Close();
         });
     }
