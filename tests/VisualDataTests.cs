@@ -110,6 +110,7 @@ public class VisualDataTests
         Assert.Equal(new[] { T0.AddMinutes(92), T0.AddMinutes(99) }, new[] { graph.BaseLine.BaseObjects.First(), graph.BaseLine.BaseObjects.Last() });
         Assert.Equal(8, graph.BaseLine.BaseObjects.Count);
         Assert.Throws<ApplicationException>(() => new PerfData(file, true, 1));
+        Assert.Equal(0, new PerfData(file, false, 0).Flush());
     }
 
     [Fact]
@@ -166,6 +167,9 @@ public class VisualDataTests
             Assert.Contains(Color.FromArgb(0, 0, 0), seen);
             int red = Color.Red.ToArgb();
             Assert.Contains(Enumerable.Range(0, cache.Width), x => Enumerable.Range(0, cache.Height).Count(y => cache.GetPixel(x, y).ToArgb() == red) > g.Area.Y * 0.8);
+            // The cache holds the view one client size right and down, so the plot's top line is at top.
+            int night = Color.FromArgb(197, 193, 186).ToArgb(), top = g.Area.Y + 1 - g.View.Y;
+            Assert.All(Enumerable.Range(0, cache.Width).Where(x => cache.GetPixel(x, top + 2).ToArgb() == night), x => Assert.Equal(Color.Black.ToArgb(), cache.GetPixel(x, top + g.Area.Y - 19).ToArgb()));
 
             g.AccessDeniedReading = true;
             g.InvalidateAreaCache(Rectangle.Empty, false);

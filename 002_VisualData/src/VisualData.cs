@@ -169,7 +169,7 @@ namespace VisualData {
                             if (rDrawX < View.X - areaCache.Width) isEnded = true;
                             int isNight = dt.Hour >= 0 && dt.Hour <= 8 ? -1 : 1;
                             if (checkNightModeValue != isNight) {
-                                if (lastNightWrote != Int32.MinValue) { if (isNight == 1) g.FillRectangle(brushNight, rDrawX, 1, lastNightWrote - rDrawX, Area.Y - 1); } // wiper from last saved point that is not night, clip not to wipe legend
+                                if (lastNightWrote != Int32.MinValue) { if (isNight == 1) g.FillRectangle(brushNight, rDrawX, 1, lastNightWrote - rDrawX, _y0 + 1); } // wiper from last saved point that is not night, clip not to wipe legend
                                 checkNightModeValue = isNight;
                                 lastNightWrote = rDrawX;
                             }

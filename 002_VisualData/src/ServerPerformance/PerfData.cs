@@ -46,8 +46,10 @@ namespace VisualData.ServerPerformance {
                 // onlyLaskKB cannot be combined with cacheRawData; the combination throws before
                 // anything is read.
                 if (onlyLaskKB > 0) { // load only last few bytes
-                    if (cacheRawData)
+                    if (cacheRawData) {
+                        fileReader.Close();
                         throw new ApplicationException("CacheRawData can only be used if you load full data.");
+                    }
                     // Counts whole records. If a record were 100 bytes, 64 KB would give 655
                     // records and a seek of 65500 bytes back from the end.
                     int numRecordsToSkip = onlyLaskKB * 1024 / PerfItem.SizeOf;
