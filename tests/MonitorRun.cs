@@ -189,12 +189,15 @@ public class MonitorRun : MarshalByRefObject
         OnUi(Form, () => a(Form));
     }
 
+    static int posted;
+
     /// <summary>
     /// For what opens a modal window: runs later on the UI thread, without waiting.
     /// </summary>
     public static void Post(Action<OverviewForm> a)
     {
-        Form.BeginInvoke(new MethodInvoker(() => a(Form)));
+        Interlocked.Increment(ref posted);
+        Form.BeginInvoke(new MethodInvoker(() => { try { a(Form); } finally { Interlocked.Decrement(ref posted); } }));
     }
 
     public static void WaitUi(Func<OverviewForm, bool> condition, string what, int seconds = 20)
@@ -265,8 +268,13 @@ public class MonitorRun : MarshalByRefObject
         }
     }
 
+    /// <summary>
+    /// Closes the overview once the modal loops of what was posted have returned: closed from
+    /// within such a loop, Mono's main loop would not end.
+    /// </summary>
     public static void Close()
     {
+        Helpers.WaitFor(() => posted == 0, "the posted actions");
         Post(f => f.Close());
         WaitEnded();
     }
