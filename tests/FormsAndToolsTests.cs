@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using SydaRel.API;
 using SydaRel.API.ClassManagement;
@@ -61,6 +63,14 @@ public class FormsAndToolsTests
             wait.Close();
             Assert.Empty(Application.OpenForms.OfType<WaitForm>());
             Assert.Throws<ApplicationException>(() => wait.WaitControl);
+
+            // the animation runs from MinValue: half way in the first half period, on after it
+            WaitControl bar = new WaitControl { MinValue = 100, MaxValue = 200, AnimateHalf = TimeSpan.FromMilliseconds(200), Animate = true };
+            bar.DoAnimate();
+            Assert.InRange(bar.Value, 100, 150);
+            Thread.Sleep(300);
+            bar.DoAnimate();
+            Assert.InRange(bar.Value, 150, 200);
         });
     }
 
@@ -111,6 +121,19 @@ public class FormsAndToolsTests
         Assert.Equal(3, SydaRelMath.RoundArithmSym(2.5, 0));
         Assert.Equal(-3, SydaRelMath.RoundArithmSym(-2.5, 0));
         Assert.Equal(-2.35m, SydaRelMath.RoundArithmSym(-2.345m, 2));
+
+        // the sortable forms do not follow the current culture's calendar
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            Assert.Equal(t, SydaRelConvert.ParseSortableTime(t.ToSortableTime()));
+            Assert.Equal("2026-03-04", t.ToSortableDate());
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -136,6 +159,9 @@ public class FormsAndToolsTests
         CookieCollection cookies = new CookieCollection();
         SydaRelHttp.ParseCookies("a=1; b= 2", cookies);
         Assert.Equal("a=1; b=2", SydaRelHttp.CookiesString(cookies));
+        cookies = new CookieCollection();
+        SydaRelHttp.ParseCookies("a =1; t=YWI=; u=", cookies);
+        Assert.Equal("a=1; t=YWI=; u=", SydaRelHttp.CookiesString(cookies));
         Assert.Null(SydaRelHttp.CookiesString(new CookieCollection()));
         Assert.Equal("SHuka i yashik, 5", SydaRelLanguage.ToEnglishInternal("Щука и ящик, 5"));
         Assert.Throws<NotSupportedException>(() => SydaRelLanguage.ToEnglish("abc"));

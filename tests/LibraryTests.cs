@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -90,6 +91,40 @@ public class LibraryTests
         Assert.Contains("failed", critical);
         Assert.DoesNotContain("disk C low", critical);
         Assert.False(Debugger.RemoveWriter(console));
+
+        // RemoveWriter waits for the dispatcher's pass, so batches reach a writer in order
+        GatedWriter gated = new GatedWriter();
+        Debugger.AddWriter(gated);
+        Debugger.Info("first");
+        Assert.True(gated.Entered.WaitOne(5000));
+        Debugger.Info("second");
+        new Thread(() => { Thread.Sleep(300); gated.Gate.Set(); }).Start();
+        Debugger.RemoveWriter(gated);
+        Assert.Equal(new[] { "first", "second" }, gated.Seen);
+
+        // a program that logs and never calls Debugger.Close still ends
+        string folder = Helpers.NewFolder();
+        File.Copy(typeof(Debugger).Assembly.Location, Path.Combine(folder, "SydaRelAPI.dll"));
+        CompilerParameters cp = new CompilerParameters(new[] { typeof(Debugger).Assembly.Location }, Path.Combine(folder, "ends.exe")) { GenerateExecutable = true };
+        Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(cp, "static class P { static void Main() { SydaRel.API.Debugger.Info(\"x\"); } }").Errors.HasErrors);
+        System.Diagnostics.Process run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Library.RuntimeIsMono ? "mono" : cp.OutputAssembly, Library.RuntimeIsMono ? cp.OutputAssembly : "") { UseShellExecute = false });
+        bool ended = run.WaitForExit(20000);
+        if (!ended) run.Kill();
+        Assert.True(ended);
+    }
+
+    class GatedWriter : IEventWriter
+    {
+        public readonly List<string> Seen = new List<string>();
+        public readonly ManualResetEvent Entered = new ManualResetEvent(false), Gate = new ManualResetEvent(false);
+
+        public void WriteEvents(Event[] events)
+        {
+            if (events.Any(e => e.Message == "first")) { Entered.Set(); Gate.WaitOne(5000); }
+            lock (Seen) Seen.AddRange(events.Select(e => e.Message).Where(m => m == "first" || m == "second"));
+        }
+
+        public void Close() { }
     }
 
     [Fact]
@@ -200,6 +235,9 @@ public class LibraryTests
         Assert.Equal(-1, list.IndexOfKey(10));
         Assert.False(list.Contains(10));
         Assert.Equal("v30", list[30]);
+        list[30] = "w30";
+        Assert.Equal("w30", list[30]);
+        Assert.Equal(left.Length, list.Count);
     }
 
     [Serializable]
@@ -284,6 +322,9 @@ public class LibraryTests
         Assert.True(db.Update("a/b", 3));
         Assert.False(db.Update("c", 4));
         Assert.Equal(3, db.Get("a/b"));
+        // an object that fails to serialize leaves the stored value as it was
+        Assert.ThrowsAny<SerializationException>(() => db.Update("a/b", new object[] { 5, new LibraryTests() }));
+        Assert.Equal(3, db.Get("a/b"));
         db.Remove("c");
         Assert.False(db.Contains("c"));
         Assert.Throws<ApplicationException>(() => db.Get("c"));
@@ -323,6 +364,10 @@ public class LibraryTests
         string Greet(string name);
         void Reset();
         bool TryParse(string s, out int value);
+        int Twice(ref int value);
+        string Label { set; }
+        string this[int i] { get; }
+        string this[string s] { get; }
     }
 
     public class Calculator
@@ -331,17 +376,29 @@ public class LibraryTests
         public int Add(int a, int b) { return a + b; }
         public string Greet(string name) { return "hi " + name; }
         public void Reset() { Resets++; }
+        public int Twice(int value) { return 2 * value; }
+        public string Label { set { Resets = value.Length; } }
+        public string get_Item(int i) { return "#" + i; }
+        public string get_Item(string s) { return "'" + s; }
     }
 
     [Fact]
     public void GenericProxyForwardsInterfaceCallsByName()
     {
         Calculator target = new Calculator();
+        // the hook that the program building proxies hands in
+        EmitHelpers.ImplementPropertyAttributes = (p, b) => { };
         ICalculator proxy = (ICalculator)GenericProxy.Create(new GenericSymbolicProxy(target), typeof(ICalculator));
         Assert.Equal(5, proxy.Add(2, 3));
         Assert.Equal("hi you", proxy.Greet("you"));
         proxy.Reset();
         Assert.Equal(1, target.Resets);
+        Assert.Equal("hi ", proxy.Greet(null));
+        int n = 4;
+        Assert.Equal(8, proxy.Twice(ref n));
+        proxy.Label = "abc";
+        Assert.Equal(3, target.Resets);
+        Assert.Equal("#1 'x", proxy[1] + " " + proxy["x"]);
         int v;
         Assert.Throws<NotSupportedException>(() => proxy.TryParse("1", out v));
         Assert.IsAssignableFrom<IGenericProxy>(proxy);
@@ -377,7 +434,7 @@ public class LibraryTests
         Assert.Equal("CachedLibrary", activated.GetName().Name);
         Assert.Same(activated, AssemblyImageCache.GetAssemblyByHash(image.GetAssemblyHashString()));
         Assert.Same(activated, Type.GetType("CachedType, CachedLibrary").Assembly);
-        Assert.Equal(new string('0', 32), AssemblyImage.CurrentDomainAssemblyHash);
+        Assert.Equal(new string('0', 64), AssemblyImage.CurrentDomainAssemblyHash);
         Assert.Throws<InvalidOperationException>(() => AssemblyImageCache.StoreAssemblyImage(AssemblyImage.CurrentDomainAssembly));
         Assert.Throws<InvalidOperationException>(() => AssemblyImageCache.GetAssemblyByHash(AssemblyImage.CurrentDomainAssemblyHash));
     }

@@ -38,9 +38,11 @@ public class WebTests
         Directory.CreateDirectory(Path.Combine(folder, "docs", "sub"));
         File.WriteAllText(Path.Combine(folder, "docs", "a&b.txt"), "12345");
         File.WriteAllText(Path.Combine(folder, "..", "secret.txt"), "no");
+        File.WriteAllText(Path.Combine(folder, "a+b.txt"), "plus");
 
         Helpers.Reply page = Helpers.Http(root + "/index.html");
         Assert.Equal("<p>home</p>", page.Body);
+        Assert.Equal("plus", Helpers.Http(root + "/a+b.txt").Body);
         Assert.Equal("text/html", page.Headers["Content-Type"]);
         Assert.Equal(File.GetLastWriteTimeUtc(Path.Combine(folder, "index.html")).ToString("r"), page.Headers["Last-Modified"]);
 
@@ -101,5 +103,7 @@ public class WebTests
         Assert.False(exact.Match(new WebBinding()));
         Assert.Equal("http://a:8080", new WebBinding("127.0.0.1", 8080, "a").GetUriPrefix());
         Assert.Equal("http://a", exact.GetUriPrefix());
+        Assert.False(exact.Equals(null));
+        Assert.False(exact.Equals("a"));
     }
 }

@@ -26,6 +26,10 @@ namespace SydaRel.API
 	public class Debugger
 	{
 		static readonly object syncRoot = new object();
+		/// <summary>
+		/// Held while events are written and while writers change, taken before syncRoot.
+		/// </summary>
+		static readonly object writeSyncRoot = new object();
 
 		private static IEventWriter[] writers = new IEventWriter[] { };
 
@@ -52,6 +56,8 @@ namespace SydaRel.API
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 			
 			Thread th = new Thread(new ThreadStart(DebuggerThread));
+			// a background thread, so a program that never calls Close still ends
+			th.IsBackground = true;
 			th.Start();
 		}
 		
@@ -66,7 +72,7 @@ namespace SydaRel.API
 
 		public static void AddWriter(IEventWriter writer)
 		{
-			lock(syncRoot)
+			lock(writeSyncRoot)
 			{
 				WriteEvents();
 				IEventWriter[] newWriters = new IEventWriter[writers.Length + 1];
@@ -78,7 +84,7 @@ namespace SydaRel.API
 		
 		public static bool RemoveWriter(IEventWriter writer)
 		{
-			lock(syncRoot)
+			lock(writeSyncRoot)
 			{
 				WriteEvents();
 				
@@ -125,6 +131,8 @@ namespace SydaRel.API
 				{
 					try
 					{
+						// events logged since the last pass, Close's own message among them
+						WriteEvents();
 						foreach(IEventWriter writer in writers)
 						{
 							writer.Close();
@@ -143,35 +151,40 @@ namespace SydaRel.API
 		
 		static void WriteEvents()
 		{
-			// dequeue events
-			
-			Event[] events = null;
-			
-			lock(syncRoot)
+			// One writer pass at a time, so batches keep their order and no writer is written
+			// twice at once or after RemoveWriter.
+			lock(writeSyncRoot)
 			{
-				if(writers.Length == 0)
+				// dequeue events
+			
+				Event[] events = null;
+			
+				lock(syncRoot)
 				{
-					eventQueue.Clear();
-					return;
-				}
-				
-				int count = eventQueue.Count;
-				if(count > 0)
-				{
-					events = new Event[count];
-					for(int i = 0; i < count; i++)
+					if(writers.Length == 0)
 					{
-						events[i] = eventQueue.Dequeue() as Event;
+						eventQueue.Clear();
+						return;
+					}
+				
+					int count = eventQueue.Count;
+					if(count > 0)
+					{
+						events = new Event[count];
+						for(int i = 0; i < count; i++)
+						{
+							events[i] = eventQueue.Dequeue() as Event;
+						}
 					}
 				}
-			}
 			
-			if(events != null)
-			{
-				// write enqueued events
-				foreach(IEventWriter writer in writers)
+				if(events != null)
 				{
-					writer.WriteEvents(events);
+					// write enqueued events
+					foreach(IEventWriter writer in writers)
+					{
+						writer.WriteEvents(events);
+					}
 				}
 			}
 		}

@@ -255,7 +255,7 @@ namespace SydaRel.API.ClassManagement
 			StringBuilder sb = new StringBuilder();
 			for(int i = 0; i < hash.Length; i++)
 			{
-				sb.Append(hash[i].ToString("X"));
+				sb.Append(hash[i].ToString("X2"));
 			}
 			return sb.ToString();
 		}

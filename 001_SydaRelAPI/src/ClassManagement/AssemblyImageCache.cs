@@ -25,27 +25,31 @@ namespace SydaRel.API.ClassManagement
 		{
 			Debugger.Event("Unresolved assembly: " + args.Name);
 			
-			// analyze if we can resolve assembly from cache
-
-			foreach(Assembly a in activated.Values)
+			// under the lock that guards activation, so the table does not change while it is read
+			lock(typeof(AssemblyImageCache))
 			{
-				if(a.FullName == args.Name)
+				// analyze if we can resolve assembly from cache
+
+				foreach(Assembly a in activated.Values)
 				{
-					Debugger.Event("Resolved from cache, version is exact");
-					return a;
+					if(a.FullName == args.Name)
+					{
+						Debugger.Event("Resolved from cache, version is exact");
+						return a;
+					}
 				}
-			}
 
-			Debugger.Event("No exact match, searching version-independent");
+				Debugger.Event("No exact match, searching version-independent");
 			
-			int spaceIndex = args.Name.IndexOf(" ");
-			string asName = spaceIndex < 0 ? args.Name + ", " : args.Name.Substring(0, spaceIndex + 1);
-			foreach(Assembly a in activated.Values)
-			{
-				if(a.FullName.StartsWith(asName))
+				int spaceIndex = args.Name.IndexOf(" ");
+				string asName = spaceIndex < 0 ? args.Name + ", " : args.Name.Substring(0, spaceIndex + 1);
+				foreach(Assembly a in activated.Values)
 				{
-					Debugger.Event("Resolved from cache, version is NOT exact");
-					return a;
+					if(a.FullName.StartsWith(asName))
+					{
+						Debugger.Event("Resolved from cache, version is NOT exact");
+						return a;
+					}
 				}
 			}
 

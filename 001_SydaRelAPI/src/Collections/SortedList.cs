@@ -63,7 +63,7 @@ namespace SydaRel.API.Collections
 		readonly System.Collections.SortedList clusters;
 		ArrayList cacheKeys = null;
 		ArrayList cacheValues = null;
-		IDictionaryEnumerator cacheDirectoryEntries = null;
+		System.Collections.SortedList cacheDirectoryEntries = null;
 
 		public SortedList(IComparer comparer) : this(comparer, 1024)
 		{
@@ -221,6 +221,15 @@ namespace SydaRel.API.Collections
 			}
 			set
 			{
+				int n;
+				Cluster targetCluster = GetTargetCluster(key, out n);
+				// A key already present gets the new value in place.
+				if(targetCluster.Items.Contains(key))
+				{
+					CacheInvalidate();
+					targetCluster.Items[key] = value;
+					return;
+				}
 				Add(key, value);
 			}
 		}
@@ -237,12 +246,10 @@ namespace SydaRel.API.Collections
 						sl.Add(item.Key, item.Value);
 					}
 				}
-				cacheDirectoryEntries = sl.GetEnumerator();
+				cacheDirectoryEntries = sl;
 			}
-			// The same cached enumerator is returned each time and reset, so two enumerations in
-			// progress interfere.
-			cacheDirectoryEntries.Reset();
-			return cacheDirectoryEntries;
+			// Each call gets its own enumerator over the cached entries.
+			return cacheDirectoryEntries.GetEnumerator();
 		}
 
 		public bool Contains(object key)

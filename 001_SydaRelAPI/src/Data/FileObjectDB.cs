@@ -33,11 +33,15 @@ namespace SydaRel.API.Data {
 			}
 		}
 		private void SetImpl(object key, object obj) {
+			// Serialized before the file is opened, so an object that fails to serialize leaves the
+			// stored value as it was.
+			MemoryStream buffer= new MemoryStream();
+			SerializationTools.Serialize(obj, null, buffer, SerializationTools.FormatterType.Binary);
 			// FileMode.Create truncates any existing file, so Update overwrites in place;
 			// FileShare.Read lets readers open the file while it is written.
 			Stream stream= File.Open(Path.Combine(folder, KeyToString(key)), FileMode.Create, FileAccess.Write, FileShare.Read);
 			try {
-				SerializationTools.Serialize(obj, null, stream, SerializationTools.FormatterType.Binary);
+				buffer.WriteTo(stream);
 			} finally {
 				stream.Close();
 			}

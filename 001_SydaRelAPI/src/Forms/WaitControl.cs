@@ -294,7 +294,7 @@ namespace SydaRel.API.Forms
 				if (seconds < half)
 				{
 					// go in half way to Max
-					this.progressBar1.Value = (int) Math.Round(( this.MaxValue - this.MinValue ) * 0.5 * (seconds / half));
+					this.progressBar1.Value = this.MinValue + (int) Math.Round(( this.MaxValue - this.MinValue ) * 0.5 * (seconds / half));
 				}
 				else
 				{
@@ -309,7 +309,7 @@ namespace SydaRel.API.Forms
 
 					// With a 30 second half and Max 1000, the value at 60 s is 1000 * (0.5 + 1/5)
 					// = 700, and it reaches 1000 at 105 s.
-					int value = (int) Math.Round( (this.MaxValue - this.MinValue) * (0.5  + fracOver / extendFactor)); 
+					int value = this.MinValue + (int) Math.Round( (this.MaxValue - this.MinValue) * (0.5  + fracOver / extendFactor)); 
 
 					// The clamp keeps Value within Maximum, because ProgressBar throws on
 					// out-of-range values.

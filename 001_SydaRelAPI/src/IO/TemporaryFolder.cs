@@ -20,10 +20,14 @@ namespace SydaRel.API.IO {
 		}
 		/// <summary>
 		/// The folder is deleted recursively only when the finalizer runs, so its lifetime follows
-		/// garbage collection.
+		/// garbage collection. A folder still in use or already gone is left as it is.
 		/// </summary>
 		~TemporaryFolder() {
-			Directory.Delete(path, true);
+			try {
+				Directory.Delete(path, true);
+			} catch(IOException) {
+			} catch(UnauthorizedAccessException) {
+			}
 		}
 	}
 }

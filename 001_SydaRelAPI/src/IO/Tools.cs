@@ -15,9 +15,10 @@ namespace SydaRel.API.IO
 		{
 			stream.Seek(pos, SeekOrigin.Begin);
 			byte[] buf = new byte[size];
-			// A single Read may return fewer than size bytes; the rest of the buffer then stays
-			// zero.
-			stream.Read(buf, 0, size);
+			// A single Read may return fewer than size bytes, so it reads on until the end of the
+			// stream; only bytes past the end stay zero.
+			int done = 0, read;
+			while(done < size && (read = stream.Read(buf, done, size - done)) > 0) done += read;
 			return buf;
         }
         /// <summary>

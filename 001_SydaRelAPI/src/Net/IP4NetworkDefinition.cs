@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 
 namespace SydaRel.API.Net
 {
@@ -16,6 +17,7 @@ namespace SydaRel.API.Net
 			}
 
 			IPAddress ipAddress = IPAddress.Parse(ipString);
+			if(ipAddress.IsIPv4MappedToIPv6) ipAddress = ipAddress.MapToIPv4();
 			byte[] byteIP = ipAddress.GetAddressBytes();
 			
 			byte[] byteIP2 = new byte[4];
@@ -29,15 +31,15 @@ namespace SydaRel.API.Net
 		
 		public IP4NetworkDefinition(string line)
 		{
-			// parse string line
-			string[] ipMask = line.Split('/', ' ', '\t');
+			// parse string line; an address alone is a network of one
+			string[] ipMask = line.Split(new char[] { '/', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			IPAddress.Parse(ipMask[0]);
 			
 			IP = IPToUint(ipMask[0]);
 			
 			// create mask
 			Mask = 0;
-			for(int i = 0; i < 32 - int.Parse(ipMask[1]); i++)
+			for(int i = 0; i < 32 - (ipMask.Length > 1 ? int.Parse(ipMask[1]) : 32); i++)
 			{
 				Mask = Mask | (((uint)1) << i);
 			}
@@ -70,7 +72,9 @@ namespace SydaRel.API.Net
 		
 		public bool ContainsIP(string t)
 		{
-			
+			// an IPv6 address, other than a mapped IPv4 one, lies in no IPv4 network
+			IPAddress address = IPAddress.Parse(t);
+			if(address.AddressFamily != AddressFamily.InterNetwork && !address.IsIPv4MappedToIPv6) return false;
 			uint ip = IPToUint(t);
 			return ContainsIP(ip);
 		}

@@ -12,10 +12,10 @@ namespace SydaRel.API.Remoting {
 			return Invoke(method, new object[0]);
 		}
 		/// <summary>
-		/// Overloads are chosen by the runtime types of the arguments, with a null argument given
-		/// typeof(void); that matches no parameter type, so any call passing null fails with "not
-		/// found". Declared base or interface parameter types only match when the runtime type is
-		/// an exact fit.
+		/// Overloads are chosen by the runtime types of the arguments. A null argument, marked
+		/// typeof(void), has no type to look up by, so such a call is bound by the runtime's
+		/// default binder, where null fits any parameter that can hold it. Declared base or
+		/// interface parameter types only match when the runtime type is an exact fit.
 		/// </summary>
 		public object Invoke(string method, params object[] args) {
 			Type[] types;
@@ -26,6 +26,8 @@ namespace SydaRel.API.Remoting {
 				for(int i=0;i<args.Length;++i)
 					types[i]= args[i]== null? typeof(void): args[i].GetType();
 			}
+			if(Array.IndexOf(types, typeof(void))>= 0)
+				return InvokeTarget.GetType().InvokeMember(method, BindingFlags.InvokeMethod| BindingFlags.Public| BindingFlags.Instance, null, InvokeTarget, args);
 			// Only public instance members are found, which is the default for GetMethod and
 			// GetProperty.
 			MethodInfo mi= InvokeTarget.GetType().GetMethod(method, types);

@@ -13,13 +13,14 @@ namespace SydaRel.API.Tools
     {
         public static string ToSortableTime(this DateTime v)
         {
-            // Year-first, fixed-width digits so plain text sorting matches time order.
-            string sortableString = v.ToString("yyyy-MM-dd HH:mm:ss");
+            // Year-first, fixed-width digits so plain text sorting matches time order; invariant
+            // culture, as ParseSortableTime reads it.
+            string sortableString = v.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return sortableString;
         }
         public static string ToSortableDate(this DateTime v)
         {
-            string sortableString = v.ToString("yyyy-MM-dd");
+            string sortableString = v.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             return sortableString;
         }
 

@@ -15,8 +15,8 @@ namespace SydaRel.API.Tools
         public static void ParseCookies(string stringToPasrse, CookieCollection collectionToFill)
         {
             // Each match is one name=value pair; spaces around '=' are skipped and ';' or spaces
-            // end a value. Names keep any spaces before them from the text.
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"([^=]*)(?:[\s]*)=(?:[\s]*)([^;=]*)(?:[;\s]*)");
+            // end a value, which may itself hold '='. Names hold no spaces, ';' or '='.
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"([^=;\s]+)(?:[\s]*)=(?:[\s]*)([^;\s]*)(?:[;\s]*)");
             System.Text.RegularExpressions.MatchCollection matches = regex.Matches(stringToPasrse);
             foreach (System.Text.RegularExpressions.Match m in matches)
             {

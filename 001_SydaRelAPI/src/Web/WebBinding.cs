@@ -111,9 +111,8 @@ namespace SydaRel.API.Web {
 		}
 		public override bool Equals(object obj) {
 			WebBinding wb= obj as WebBinding;
-			// Throws for null or a non-WebBinding instead of returning false, which hashed
-			// collections comparing mixed types will trigger. Active is not compared.
-			if(wb == null) throw new ArgumentException();
+			// Null or a non-WebBinding is not equal. Active is not compared.
+			if(wb == null) return false;
 			return port== wb.port && host== wb.host && ipAddress.ToString()== wb.ipAddress.ToString();
 		}
 	}

@@ -113,6 +113,7 @@ namespace SydaRel.API.Forms.Tools
                     }
                 }
             }
+            rk.Close();
         }
         public void SaveSettings()
         {
@@ -138,6 +139,7 @@ namespace SydaRel.API.Forms.Tools
                     rk.SetValue(key, editor.Text);
                 }
             }
+            rk.Close();
         }
     }
 }

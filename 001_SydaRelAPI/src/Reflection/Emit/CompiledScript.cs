@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.CodeDom;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 
@@ -89,10 +90,11 @@ public class {0} :
 
 		void CompileInternal (string sourceCode, Type baseType)
 		{
-			string baseTypeName = baseType.FullName;
+			// C# spelling of the name, so nested and generic base types compile too.
+			string baseTypeName = new CSharpCodeProvider ().GetTypeOutput (new CodeTypeReference (baseType));
 			// The class name comes from baseType.Name, so two scripts for the same base type get
 			// the same class name, each in its own assembly.
-			string genClassTypeName = string.Format ("Script_{0}", baseType.Name);
+			string genClassTypeName = string.Format ("Script_{0}", baseType.Name.Replace ('`', '_'));
 
 			string code = string.Format (codeTemplate,
 				genClassTypeName,

@@ -73,9 +73,9 @@ namespace SydaRel.API.Reflection.Emit
 				{
 					foreach (PropertyInfo pi in newInterface.GetProperties())
 					{
-						// Index parameter types are read from the getter, so a property with no
-						// getter fails here.
-						ParameterInfo[] indexArgs = newInterface.GetProperty(pi.Name).GetGetMethod().GetParameters();
+						// Index parameter types are read from the property itself, so setter-only
+						// properties and overloaded indexers work too.
+						ParameterInfo[] indexArgs = pi.GetIndexParameters();
 						Type[] indexTypes = new Type[indexArgs.Length];
 						for (int i = 0; i < indexArgs.Length; i++)
 						{
@@ -139,8 +139,12 @@ namespace SydaRel.API.Reflection.Emit
 									ilMethod.Emit(OpCodes.Dup);
 									ilMethod.Emit(OpCodes.Ldc_I4, i);
 									ilMethod.Emit(OpCodes.Ldarg, i + 1);
-									if (types[i].IsValueType)
-										ilMethod.Emit(OpCodes.Box, types[i]);
+									// A ref parameter passes the value it points to.
+									Type argType = types[i].IsByRef ? types[i].GetElementType() : types[i];
+									if (types[i].IsByRef)
+										ilMethod.Emit(OpCodes.Ldobj, argType);
+									if (argType.IsValueType)
+										ilMethod.Emit(OpCodes.Box, argType);
 									ilMethod.Emit(OpCodes.Stelem_Ref);
 								}
 							}

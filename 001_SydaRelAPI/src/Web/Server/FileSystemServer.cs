@@ -234,9 +234,9 @@ namespace SydaRel.API.Web.Server
 				return ProcessingStatus.Complete;
 			}
 
-			// The path is URL-decoded after the leading '/' is removed, so escapes like %2e%2e
-			// become ".." and the containment check on the next step is needed.
-			string path = Path.Combine (folder, HttpUtility.UrlDecode (localPath.TrimStart ('/')));
+			// LocalPath is already unescaped, so escapes like %2e%2e arrive as ".." and the
+			// containment check on the next step is needed.
+			string path = Path.Combine (folder, localPath.TrimStart ('/'));
 
 			if (!IsInsideFolder (folder, path))
 			{

@@ -103,7 +103,7 @@ namespace SydaRel.API.Web.Server {
 			if(charset== null) throw new InvalidOperationException("You should set Charset property for buffered text output.");
 			if(memoryStream== null) {
 				if(stream!= null)
-					throw new InvalidCastException("Cannot enter buffered text output mode after setting Stream.");
+					throw new InvalidOperationException("Cannot enter buffered text output mode after setting Stream.");
 				AddStandardHeaders();
 				memoryStream= new MemoryStream();
 				stream= memoryStream;
