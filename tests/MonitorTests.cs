@@ -36,8 +36,10 @@ public class MonitorTests
             Assert.All(ms.listView1.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
             Assert.True(ms.radioButtonFull.Checked);
             ms.listView1.Items.Add(new ListViewItem(Url) { Checked = false });
+            // no name, no '=' and no dot: captioned by the host name
+            ms.listView1.Items.Add(new ListViewItem(Url.Replace("127.0.0.1", "localhost")) { Checked = true });
         }, true);
-        Assert.Equal(new[] { "Local", "localhost" }, Trackers.Select(t => Ui(f => t.labelRight.Text)));
+        Assert.Equal(new[] { "Local", "localhost", "localhost" }, Trackers.Select(t => Ui(f => t.labelRight.Text)));
         Close();
     }
 

@@ -413,7 +413,8 @@ namespace VisualDataServerMonitor
                         }
 
                         // A Tag on the list item takes priority as the caption. Otherwise the text
-                        // after the last '=' in the URL is used.
+                        // after the last '=' in the URL is used, else the host name up to its first
+                        // dot.
                         if (lvi.Tag != null)
                         {
                             st.labelRight.Text = "" + lvi.Tag;
@@ -426,7 +427,7 @@ namespace VisualDataServerMonitor
                             }
                             else
                             {
-                                st.labelRight.Text = url.Substring(7, url.IndexOf('.') - "http://".Length);
+                                st.labelRight.Text = url.Substring(url.IndexOf("://") + "://".Length).Split('.', '/', ':')[0];
                             }
                         }
 
@@ -700,9 +701,11 @@ namespace VisualDataServerMonitor
 
                     // The first estimate is columns = total height / usable height + 1. For
                     // example, 1200 px of graphs in a 400 px panel gives 4.
-                    width = sum / h4 + 1;
+                    width = sum / Math.Max(1, h4) + 1;
 
-                    width = sum / (panel1.ClientRectangle.Height - hScrollBar.Height * width) + 1;
+                    // kept when the scroll bars would take the whole height
+                    if (panel1.ClientRectangle.Height - hScrollBar.Height * width > 0)
+                        width = sum / (panel1.ClientRectangle.Height - hScrollBar.Height * width) + 1;
                 }
 
                 panel1.SuspendLayout();
@@ -878,6 +881,7 @@ UNIX - диски - как получится
             MemoDialog md = new MemoDialog();
             md.ContentBox.Text = s;
             md.ShowDialog();
+            md.Dispose();
         }
 
         #region Events
@@ -1113,6 +1117,7 @@ For additional information
 visit http://www.vendor.example/vdc1
 ".Trim(), GetType().Assembly);
             a.ShowDialog();
+            a.Dispose();
         }
 
         private void linkLabelRefresh_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
