@@ -200,12 +200,16 @@ public class VisualDataTests
     public void TrimFileKeepsTheNewestWholeRecords()
     {
         string file = Path.Combine(Helpers.NewFolder(), "perf.log");
+        // 1 MB beside the file: 8456 whole records
+        byte[] big = Helpers.Readings(1, 9000, T0, Minute);
+        File.WriteAllBytes(file, big);
+        Assert.True(VisualData.Tools.TrimFile(file, 1));
+        Assert.Equal(big.Skip(544 * PerfItem.SizeOf), File.ReadAllBytes(file + ".trim"));
+        Assert.Equal(big, File.ReadAllBytes(file));
+
+        // 1 KB in place
         byte[] all = Helpers.Readings(1, 20, T0, Minute);
         File.WriteAllBytes(file, all);
-        Assert.True(VisualData.Tools.TrimFile(file, 1));
-        Assert.Equal(all.Skip(12 * PerfItem.SizeOf), File.ReadAllBytes(file + ".trim"));
-        Assert.Equal(all, File.ReadAllBytes(file));
-
         Assert.True(VisualData.Tools.TrimFile(file, 1, true));
         Assert.Equal(all.Skip(12 * PerfItem.SizeOf), File.ReadAllBytes(file));
         Assert.False(File.Exists(file + ".trim"));

@@ -10,8 +10,7 @@ namespace VisualData {
     public static class Tools {
         // write the trimmed copy beside the file as .trim, original is kept
         public static bool TrimFile(string fileName, int leaveMbCount) {
-            // The count is passed on unchanged and read as kilobytes.
-            return TrimFile(fileName, leaveMbCount, false);
+            return TrimFile(fileName, leaveMbCount * 1024, false);
         }
 
         // leave at most leaveKbCount (to save space), replaces source file, original is removed

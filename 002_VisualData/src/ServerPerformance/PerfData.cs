@@ -151,17 +151,22 @@ namespace VisualData.ServerPerformance {
             // since we cannot intercept access denied message, we preview it here when data flow is already started
             Byte[] buffer = new byte[bufferLngth];
             bool readAccessDenied = false;
-            while (true) {
-                int readBytes = reader.Read(buffer, 0, buffer.Length);
-                if (readBytes <= 0) break;
-                // preview
-                try {
-                    string strBuffer = Encoding.ASCII.GetString(buffer, 0, bufferLngth); // do not translate only header
-                    if (strBuffer.StartsWith("Access Denied.")) { readAccessDenied = true; continue; }
-                } catch { } // we dont know what we received, maybe it is binary legal data
-                outStream.Write(buffer, 0, readBytes);
+            // closed also when reading fails, so the connection is given back
+            try {
+                while (true) {
+                    int readBytes = reader.Read(buffer, 0, buffer.Length);
+                    if (readBytes <= 0) break;
+                    // preview
+                    try {
+                        string strBuffer = Encoding.ASCII.GetString(buffer, 0, bufferLngth); // do not translate only header
+                        if (strBuffer.StartsWith("Access Denied.")) { readAccessDenied = true; continue; }
+                    } catch { } // we dont know what we received, maybe it is binary legal data
+                    outStream.Write(buffer, 0, readBytes);
+                }
+            } finally {
+                reader.Close();
+                resp.Close();
             }
-            reader.Close();
             // Set on every fetch, so a later successful fetch clears the message.
             if (assignedGraph != null) assignedGraph.AccessDeniedReading = readAccessDenied;
             return AddReadingsToDB(outStream.ToArray());
