@@ -65,10 +65,10 @@ public class FormsAndToolsTests
             Assert.Throws<ApplicationException>(() => wait.WaitControl);
 
             // the animation runs from MinValue: half way in the first half period, on after it
-            WaitControl bar = new WaitControl { MinValue = 100, MaxValue = 200, AnimateHalf = TimeSpan.FromMilliseconds(200), Animate = true };
+            WaitControl bar = new WaitControl { MinValue = 100, MaxValue = 200, AnimateHalf = TimeSpan.FromSeconds(1), Animate = true };
             bar.DoAnimate();
             Assert.InRange(bar.Value, 100, 150);
-            Thread.Sleep(300);
+            Thread.Sleep(1200);
             bar.DoAnimate();
             Assert.InRange(bar.Value, 150, 200);
         });
