@@ -98,9 +98,7 @@ namespace SydaRel.API.Threading
 
 		public object AddPeriodicItem( ThreadStart method, TimeSpan interval )
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 				ThreadPoolQueueItem q = new ThreadPoolQueueItem();
 				q.method = method;
@@ -112,17 +110,11 @@ namespace SydaRel.API.Threading
 
 				return q;
 			}
-			finally
-			{
-			  Monitor.Exit(rescue);
-			}
 		}
 
 		public void RemovePeriodicItem( object item )
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 			  int index = queue.IndexOfValue(item);
 
@@ -133,10 +125,6 @@ namespace SydaRel.API.Threading
 
 			  queue.RemoveAt(index);
 			}
-			finally
-			{
-			  Monitor.Exit(rescue);
-			}
 		}
 
 	/// <summary>
@@ -146,9 +134,7 @@ namespace SydaRel.API.Threading
         /// <returns>0 if processing immediatly otherwise returns the queue position that it has within the pool</returns>
 		public int AddWorkItem( ThreadStart method )
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 				// A full pool sends the job to the timer queue with a zero interval, so it runs
 				// once. The returned count includes periodic items.
@@ -171,10 +157,6 @@ namespace SydaRel.API.Threading
 				// Below MaxThreads there is always an idle thread or room for a new one.
 				RunAction(method);
 				return 0;
-			}
-			finally
-			{
-			  Monitor.Exit(rescue);
 			}
 		}
 
@@ -207,9 +189,7 @@ namespace SydaRel.API.Threading
 
 				int sleepTime;
 
-				object rescue;
-				Monitor.Enter( (rescue = syncRoot) );
-				try
+				lock (syncRoot)
 				{
 					if (queue.Count > 0)
 					{
@@ -286,10 +266,6 @@ namespace SydaRel.API.Threading
 						lastScale = DateTime.Now;
 					}
 				}
-				finally
-				{
-				  Monitor.Exit(rescue);
-				}
 
 				// A value of -1 skips the sleep so due items are drained at once. Sleeping outside
 				// the lock lets callers add work meanwhile.
@@ -300,9 +276,7 @@ namespace SydaRel.API.Threading
 
 		public void Close()
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 				// wake up idle ones, and dispatch signals for them to die
 
@@ -315,10 +289,6 @@ namespace SydaRel.API.Threading
 				  p.MethodPending.Set();
 
 			  Debugger.Info("Thread pool closed (event dispatched to threads)");
-			}
-			finally
-			{
-			  Monitor.Exit(rescue);
 			}
 		}
 

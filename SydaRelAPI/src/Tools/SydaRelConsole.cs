@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using SydaRel.API.IO;
 using SydaRel.API.Threading;
 using SydaRel.API.Debug;
@@ -45,9 +44,7 @@ namespace SydaRel.API.Tools
 		/// </summary>
 		public static void AttachConsoleToDebugger()
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 				if (!consoleRedirected)
 					EnableRedirect();
@@ -55,10 +52,6 @@ namespace SydaRel.API.Tools
 				// the debugger
 				
 				Redirector.TextWriters.Add(new SydaRel.API.Debug.TextWriter());
-			}
-			finally
-			{
-				Monitor.Exit(rescue);
 			}
 		}
 
@@ -68,9 +61,7 @@ namespace SydaRel.API.Tools
 		/// <param name="w"></param>
 		public static void AttachStreamWriter( StreamWriter w )
 		{
-                        object rescue;
-                        Monitor.Enter( (rescue = syncRoot) );
-                        try
+                        lock (syncRoot)
                         {
 				if (!consoleRedirected)
 					EnableRedirect();
@@ -78,10 +69,6 @@ namespace SydaRel.API.Tools
 				// The writer is added as passed and stays in the list until DetachWriter removes
 				// it.
 				Redirector.TextWriters.Add(w);
-                        }
-                        finally
-                        {
-                                Monitor.Exit(rescue);
                         }
 		}
 
@@ -91,15 +78,9 @@ namespace SydaRel.API.Tools
 		/// <param name="w"></param>
 		public static void DetachWriter( object w )
 		{
-			object rescue;
-			Monitor.Enter( (rescue = syncRoot) );
-			try
+			lock (syncRoot)
 			{
 				Redirector.TextWriters.Remove(w);
-			}
-			finally
-			{
-				Monitor.Exit(rescue);
 			}
 		}
 	}
