@@ -24,10 +24,9 @@ namespace SydaRel.API.Net
 			// One network per line; blank lines and lines starting with # after trimming are
 			// skipped.
 			string[] lines = File.ReadAllLines(fileName);
-			string line;
-			foreach (var _line in lines)
+			foreach (string rawLine in lines)
 			{
-				line = _line.Trim();
+				string line = rawLine.Trim();
 				if(line.Length == 0 || line.StartsWith("#")) continue;
 				Add(line);
 			}

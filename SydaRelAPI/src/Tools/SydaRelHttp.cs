@@ -12,12 +12,12 @@ namespace SydaRel.API.Tools
         /// <summary>
         /// Отпрасить строку с куки в коллекцию куки
         /// </summary>
-        public static void ParseCookies(string stringToPasrse, CookieCollection collectionToFill)
+        public static void ParseCookies(string stringToParse, CookieCollection collectionToFill)
         {
             // Each match is one name=value pair; spaces around '=' are skipped and ';' or spaces
             // end a value, which may itself hold '='. Names hold no spaces, ';' or '='.
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"([^=;\s]+)(?:[\s]*)=(?:[\s]*)([^;\s]*)(?:[;\s]*)");
-            System.Text.RegularExpressions.MatchCollection matches = regex.Matches(stringToPasrse);
+            System.Text.RegularExpressions.MatchCollection matches = regex.Matches(stringToParse);
             foreach (System.Text.RegularExpressions.Match m in matches)
             {
                 Cookie c = new Cookie();

@@ -7,8 +7,8 @@ namespace SydaRel.API.Xml {
 		/// </summary>
 		public static XmlDocument ErrorXml(string comment) {
 			XmlDocument doc= new XmlDocument(); 
-			XmlElement ret= doc.AppendChild(doc.CreateElement("error")) as XmlElement;
-			ret.SetAttribute("comment", comment);
+			XmlElement error= doc.AppendChild(doc.CreateElement("error")) as XmlElement;
+			error.SetAttribute("comment", comment);
 			return doc;
 		}
 		/// <summary>
@@ -17,16 +17,16 @@ namespace SydaRel.API.Xml {
 		/// </summary>
 		public static void AppendDictionaryNodes(XmlElement root, IDictionary c) {
 			foreach(DictionaryEntry de in c) {
-				XmlElement vre= root.OwnerDocument.CreateElement("item");
-				root.AppendChild(vre);
-				vre.SetAttribute("name", de.Key== null? "": de.Key.ToString());
-				vre.SetAttribute("value", de.Value== null? "": de.Value.ToString());
+				XmlElement item= root.OwnerDocument.CreateElement("item");
+				root.AppendChild(item);
+				item.SetAttribute("name", de.Key== null? "": de.Key.ToString());
+				item.SetAttribute("value", de.Value== null? "": de.Value.ToString());
 			}
 		}
 		public static XmlDocument DictionaryXml(string rootElementName, IDictionary c) {
 			XmlDocument doc= new XmlDocument(); 
-			XmlElement ret= doc.AppendChild(doc.CreateElement(rootElementName)) as XmlElement;
-			AppendDictionaryNodes(ret, c);
+			XmlElement root= doc.AppendChild(doc.CreateElement(rootElementName)) as XmlElement;
+			AppendDictionaryNodes(root, c);
 			return doc;
 		}
 	}

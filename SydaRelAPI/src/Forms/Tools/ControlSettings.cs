@@ -11,12 +11,12 @@ namespace SydaRel.API.Forms.Tools
     /// </summary>
     public class ControlSettings
     {
-        Form c;
+        Form form;
         string baseControlName;
         string baseKeyName;
         List<Control> textControls = new List<Control>();
-        FormClosedEventHandler handler1 = null;
-        EventHandler handler2 = null;
+        FormClosedEventHandler formClosedHandler = null;
+        EventHandler loadHandler = null;
         public ControlSettings() : this(null)
         {
         }
@@ -28,15 +28,15 @@ namespace SydaRel.API.Forms.Tools
         {
             if (control != null)
             {
-                c = control;
+                form = control;
                 this.baseControlName = baseControlName;
                 // Keys are prefixed with the form type and the given base name, so two instances
                 // on the same form type need different base names.
-                baseKeyName = c.GetType().FullName + "_" + baseControlName + "_";
-                handler1 = new FormClosedEventHandler(c_FormClosed);
-                c.FormClosed += handler1;
-                handler2 = new EventHandler(c_Load);
-                c.Load += handler2;
+                baseKeyName = form.GetType().FullName + "_" + baseControlName + "_";
+                formClosedHandler = new FormClosedEventHandler(form_FormClosed);
+                form.FormClosed += formClosedHandler;
+                loadHandler = new EventHandler(form_Load);
+                form.Load += loadHandler;
             }
             else
             {
@@ -58,7 +58,7 @@ namespace SydaRel.API.Forms.Tools
             }
             textControls.Add(c);
         }
-        void c_Load(object sender, EventArgs e)
+        void form_Load(object sender, EventArgs e)
         {
             // Holding Alt alone while the form loads skips loading, leaving designer defaults.
             if (Control.ModifierKeys == Keys.Alt)
@@ -68,34 +68,34 @@ namespace SydaRel.API.Forms.Tools
             LoadSettings();
         }
 
-        void c_FormClosed(object sender, FormClosedEventArgs e)
+        void form_FormClosed(object sender, FormClosedEventArgs e)
         {
             SaveSettings();
-            if (c != null)
+            if (form != null)
             {
                 // Handlers are removed after saving so the form no longer keeps this object alive.
-                c.FormClosed -= handler1;
-                c.Load -= handler2;
+                form.FormClosed -= formClosedHandler;
+                form.Load -= loadHandler;
             }
         }
         public void LoadSettings()
         {
             RegistryKey rk = Application.UserAppDataRegistry;
             object o;
-            if (c != null)
+            if (form != null)
             {
                 o = rk.GetValue(baseKeyName + "Top");
-                if (o is int) c.Top = (int)o;
+                if (o is int) form.Top = (int)o;
                 o = rk.GetValue(baseKeyName + "Left");
-                if (o is int) c.Left = (int)o;
+                if (o is int) form.Left = (int)o;
                 o = rk.GetValue(baseKeyName + "Height");
-                if (o is int) c.Height = (int)o;
+                if (o is int) form.Height = (int)o;
                 o = rk.GetValue(baseKeyName + "Width");
-                if (o is int) c.Width = (int)o;
+                if (o is int) form.Width = (int)o;
                 // A form restored past the working area is moved back 10 pixels inside it so it
                 // stays reachable.
-                if (c.Top > SystemInformation.WorkingArea.Height) c.Top = SystemInformation.WorkingArea.Height - 10;
-                if (c.Left > SystemInformation.WorkingArea.Width) c.Left = SystemInformation.WorkingArea.Width - 10;
+                if (form.Top > SystemInformation.WorkingArea.Height) form.Top = SystemInformation.WorkingArea.Height - 10;
+                if (form.Left > SystemInformation.WorkingArea.Width) form.Left = SystemInformation.WorkingArea.Width - 10;
             }
 
             foreach (Control editor in textControls)
@@ -119,12 +119,12 @@ namespace SydaRel.API.Forms.Tools
         {
             RegistryKey rk = Application.UserAppDataRegistry;
             // Position is saved only when it looks real: not far off-screen and not collapsed.
-            if (c != null && c.Top > -100 && c.Left > -100 && c.Width > 10 && c.Height > 10)
+            if (form != null && form.Top > -100 && form.Left > -100 && form.Width > 10 && form.Height > 10)
             {
-                rk.SetValue(baseKeyName + "Top", c.Top);
-                rk.SetValue(baseKeyName + "Left", c.Left);
-                rk.SetValue(baseKeyName + "Height", c.Height);
-                rk.SetValue(baseKeyName + "Width", c.Width);
+                rk.SetValue(baseKeyName + "Top", form.Top);
+                rk.SetValue(baseKeyName + "Left", form.Left);
+                rk.SetValue(baseKeyName + "Height", form.Height);
+                rk.SetValue(baseKeyName + "Width", form.Width);
             }
 
             foreach (Control editor in textControls)
