@@ -117,9 +117,9 @@ namespace SydaRel.API.ClassManagement
 				}
 				else
 				{
-					Assembly as2 = ass as Assembly;
-					Debugger.Event("Primary assembly resolved: {0} [{1}]", as2.FullName, hash);
-					return ass as Assembly;
+					Assembly resolved = ass as Assembly;
+					Debugger.Event("Primary assembly resolved: {0} [{1}]", resolved.FullName, hash);
+					return resolved;
 				}
             }
 		}

@@ -21,8 +21,7 @@ namespace SydaRel.API.Collections
 			{
 				Cluster xCluster = x as Cluster;
 				Cluster yCluster = y as Cluster;
-				int ret = keyComparer.Compare(xCluster.KeyMin, yCluster.KeyMin);
-				return ret;
+				return keyComparer.Compare(xCluster.KeyMin, yCluster.KeyMin);
 			}
 		}
 		class Cluster
@@ -73,8 +72,7 @@ namespace SydaRel.API.Collections
 			this.maxClusterSize = clusterSize;
 			this.comparer = comparer;
 
-			IComparer clusterComaprer = new ClusterComparer(comparer);
-			this.clusters = new System.Collections.SortedList(clusterComaprer);
+			this.clusters = new System.Collections.SortedList(new ClusterComparer(comparer));
 			// Clear adds the first empty cluster, so every lookup can assume at least one cluster
 			// exists.
 			Clear();
@@ -215,8 +213,7 @@ namespace SydaRel.API.Collections
 			get
 			{
 				int n;
-				Cluster targetCluster;
-				targetCluster = GetTargetCluster(key, out n);
+				Cluster targetCluster = GetTargetCluster(key, out n);
 				return targetCluster.Items[key];
 			}
 			set

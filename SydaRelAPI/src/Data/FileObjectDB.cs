@@ -65,8 +65,7 @@ namespace SydaRel.API.Data {
 			if(!Contains(key)) throw new ApplicationException("Key not found.");
 			Stream stream= File.Open(Path.Combine(folder, KeyToString(key)), FileMode.Open, FileAccess.Read, FileShare.Read);
 			try {
-				object ret= SerializationTools.Deserialize(stream, null, SerializationTools.FormatterType.Binary);
-				return ret;
+				return SerializationTools.Deserialize(stream, null, SerializationTools.FormatterType.Binary);
 			} finally {
 				stream.Close();
 			}

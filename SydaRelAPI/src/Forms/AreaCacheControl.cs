@@ -213,12 +213,9 @@ namespace SydaRel.API.Forms
 
         private void UpdateAreaCache(Rectangle clip)
         {
-            // This flag is always false, so SuspendUpdates alone decides whether the cache is
-            // redrawn.
-            bool t = false;
             if (areaCache != null)
             {
-                if (t || !SuspendUpdates)
+                if (!SuspendUpdates)
                 {
                     Graphics g;
                     // Drawing into the cache and copying it to the screen share this lock so a

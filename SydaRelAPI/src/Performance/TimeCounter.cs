@@ -31,9 +31,7 @@ namespace SydaRel.API.Performance
 		{
 		    try
 		    {
-				DateTime dtn = DateTime.Now;
-
-				TimeSpan ts = dtn - startTime;
+				TimeSpan ts = DateTime.Now - startTime;
 
 				double totalms = ts.TotalMilliseconds;
 				double iterationsms = totalms / iterationsMade;

@@ -18,8 +18,7 @@ namespace SydaRel.API.Reflection
             // match, or null when none has the type.
             if (fullTypeName == null) throw new ArgumentNullException("fullTypeName");
             // Вычисляем тип и возвращаем его
-            Assembly[] asmlbl = AppDomain.CurrentDomain.GetAssemblies();
-            foreach (Assembly asm in asmlbl)
+            foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type type = asm.GetType(fullTypeName);
                 if (type != null) return type;
@@ -35,8 +34,7 @@ namespace SydaRel.API.Reflection
         private static void AddNestedInterfaces(ArrayList currentList, Type type)
         {
             if (type == null) throw new ArgumentNullException("type");
-            Type[] its = type.GetInterfaces();
-            foreach (Type t in its)
+            foreach (Type t in type.GetInterfaces())
             {
                 //2004.12.12 t.BaseType не содержит интерфейсов - при ошибке в этом датчик вызывает StackOverflow
                 if (currentList.Contains(t))

@@ -15,13 +15,11 @@ namespace SydaRel.API.Tools
         {
             // Year-first, fixed-width digits so plain text sorting matches time order; invariant
             // culture, as ParseSortableTime reads it.
-            string sortableString = v.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-            return sortableString;
+            return v.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
         public static string ToSortableDate(this DateTime v)
         {
-            string sortableString = v.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            return sortableString;
+            return v.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         public static DateTime ParseSortableTime(string t)

@@ -37,9 +37,7 @@ namespace SydaRel.API.Tools
 		{
 			MD5 md5 = MD5.Create ();
 
-			byte [] result = md5.ComputeHash (source, offset, count);
-
-			return result;
+			return md5.ComputeHash (source, offset, count);
 		}
 
 		public static byte [] GetHash (string source)
@@ -266,7 +264,7 @@ namespace SydaRel.API.Tools
 						(b >= 48 && b <= 57) ||
 						b == 95 || b == 40 || b == 41 || b == 42 || b == 38 || b == 94 || b == 37 || b == 35 || b == 64 || b == 33 || b == 46 || b == 44 || b == 91 || b == 93)
 					{
-						str += Encoding.ASCII.GetString (new byte [] { (byte) b });
+						str += Encoding.ASCII.GetString (new byte [] { b });
 
 						if (str.Length == length)
 							return str;

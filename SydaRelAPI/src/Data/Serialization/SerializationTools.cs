@@ -48,9 +48,7 @@ namespace SydaRel.API.Data.Serialization
 				foreach(Type t in Configuration.Selectors)
 				{
 					Debugger.Event("Adding selector {0}", t);
-					ISurrogateSelector surrogateSelector;
-					surrogateSelector = Activator.CreateInstance(t) as ISurrogateSelector;
-					selector.selectorsList.Add(surrogateSelector);
+					selector.selectorsList.Add(Activator.CreateInstance(t) as ISurrogateSelector);
 				}
 
 
@@ -62,9 +60,7 @@ namespace SydaRel.API.Data.Serialization
 				foreach(Type t in Configuration.Binders)
 				{
 					Debugger.Event("Adding binder {0}", t);
-					ICMLibBinder binderInstance;
-					binderInstance = Activator.CreateInstance(t) as ICMLibBinder;
-					binders.Add(binderInstance);
+					binders.Add(Activator.CreateInstance(t) as ICMLibBinder);
 				}
 				binder.binders = binders.ToArray(typeof(ICMLibBinder)) as ICMLibBinder[];
 

@@ -11,7 +11,7 @@ namespace SydaRel.API.Data.Serialization
 		{
 			// Stores the document as its outer XML string under the key content; nothing is stored
 			// for null.
-			if(obj!=null) info.AddValue(XmlDocumentSerializationStringPropertyName, ((System.Xml.XmlDocument) obj).OuterXml);
+			if(obj!=null) info.AddValue(XmlDocumentSerializationStringPropertyName, ((XmlDocument) obj).OuterXml);
 		}
 
 		public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
@@ -19,7 +19,7 @@ namespace SydaRel.API.Data.Serialization
 			string outerXml = info.GetValue(XmlDocumentSerializationStringPropertyName, typeof(string)) as string;
 			if(outerXml==null) return null;
 
-			System.Xml.XmlDocument doc= new XmlDocument();
+			XmlDocument doc= new XmlDocument();
 			// No resolver, so loading the text fetches no external DTDs or entities.
 			doc.XmlResolver = null;
 			doc.LoadXml(outerXml);

@@ -16,8 +16,7 @@ namespace SydaRel.API.Data.Serialization {
 			if(selectorsList!= null) {
 				if(type== typeof(XmlDocument)) {
 					selector= this;
-					SurrogateForXmlDocument ret= new SurrogateForXmlDocument();
-					return ret;
+					return new SurrogateForXmlDocument();
 				}
 				for(int i= selectorsList.Count-1;i>= 0;--i) {
 					ISurrogateSelector s= selectorsList[i] as ISurrogateSelector;

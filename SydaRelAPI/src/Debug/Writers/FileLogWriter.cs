@@ -23,9 +23,7 @@ namespace SydaRel.API.Debug.Writers {
 
 		private static string GetLogFolder() {
 			// The folder name is "SydaRel_Logs" under the application base directory.
-			string sipid= "";
-			string path= Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SydaRel_Logs"+ sipid);
-			return path;
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SydaRel_Logs");
 		}
 		/// <summary>
 		/// Returns how many of the three log files could not be deleted. A failure to remove the

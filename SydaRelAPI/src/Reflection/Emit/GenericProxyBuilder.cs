@@ -39,7 +39,7 @@ namespace SydaRel.API.Reflection.Emit
 				}
 				// The name comes from the hash of all interface names in order, so the same list
 				// returns the cached type; a different order produces another type.
-				typeName = string.Format("_Impl_" + typeName.GetHashCode());
+				typeName = "_Impl_" + typeName.GetHashCode();
 				Type ret = module.Module.GetType(typeName);
 				if (ret != null)
 					return ret;
@@ -49,13 +49,6 @@ namespace SydaRel.API.Reflection.Emit
 					TypeAttributes.Public | TypeAttributes.Serializable,
 					parentType);
 
-				ArrayList list = new ArrayList();
-				foreach (Type xInterface in interfaces)
-				{
-					list.Add(xInterface);
-				}
-
-				interfaces = list.ToArray(typeof(Type)) as Type[];
 				foreach (Type newInterface in interfaces)
 				{
 					tb.AddInterfaceImplementation(newInterface);
@@ -133,7 +126,7 @@ namespace SydaRel.API.Reflection.Emit
 							if (ind > 0)
 							{
 								ilMethod.Emit(OpCodes.Ldc_I4, ind);
-								ilMethod.Emit(OpCodes.Newarr, typeof(System.Object));
+								ilMethod.Emit(OpCodes.Newarr, typeof(object));
 								for (int i = 0; i < ind; i++)
 								{
 									ilMethod.Emit(OpCodes.Dup);
@@ -192,8 +185,7 @@ namespace SydaRel.API.Reflection.Emit
 						tb.DefineMethodOverride(mb, mi);
 					}
 				}
-				Type ret1 = tb.CreateType();
-				return ret1;
+				return tb.CreateType();
 			}
 		}
 	}

@@ -24,7 +24,7 @@ namespace SydaRel.API.Web.Server {
 		internal HttpRemotingResponse(ITransportHeaders headers) {
 			this.headers= headers;
 			stream= null;
-			httpResponseCode= (int)200;
+			httpResponseCode= 200;
 		}
 
 		public ITransportHeaders Headers {
@@ -108,7 +108,6 @@ namespace SydaRel.API.Web.Server {
 				memoryStream= new MemoryStream();
 				stream= memoryStream;
 			}
-			int needBytes= encoding.GetMaxByteCount(what.Length);
 			byte[] buf= encoding.GetBytes(what);
 			// Appends at the end, then rewinds to the start so the transport reads the whole
 			// buffer from position 0.
