@@ -96,8 +96,8 @@ namespace VisualData {
             lock (DrawSyncRoot)
                 if (AccessDeniedReading) {
                     // The access-denied view draws only the frame and the message.
-                    Color _col1 = Color.FromArgb(212, 208, 200);
-                    g.Clear(_col1);
+                    Color _backColor = Color.FromArgb(212, 208, 200);
+                    g.Clear(_backColor);
                     int _legendh = 20; // legend height
                     int _y0 = Area.Y - _legendh - 1;
                     g.DrawLine(penLegend, 0, 0, Area.X, 0);
@@ -123,10 +123,10 @@ namespace VisualData {
                             // Abs means a last timestamp in the future also counts as stale.
                             minutesFromLast = Math.Abs((DateTime.Now - lastDT).TotalMinutes);
                         }
-                        Color _col1 = Color.FromArgb(212, 208, 200);
+                        Color _backColor = Color.FromArgb(212, 208, 200);
                         if (MarkGraphOutOfDate > 0 && minutesFromLast > MarkGraphOutOfDate)
-                            _col1 = Color.FromArgb(170, 170, 170);
-                        g.Clear(_col1);
+                            _backColor = Color.FromArgb(170, 170, 170);
+                        g.Clear(_backColor);
 
                         int _legendh = 20; // legend height
                         // A 20 px legend strip sits at the bottom, and the plot height is _y0.
@@ -258,7 +258,7 @@ namespace VisualData {
                                         if (pts2CurCnt != Drawn) pts2 = new Point[Drawn];
                                         if (minMax == 0) {
                                             Array.Copy(ptsMax, pts2, Drawn);
-                                            Brush hatchBrushHighlight = new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent30, sq.ItemColor, _col1);
+                                            Brush hatchBrushHighlight = new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent30, sq.ItemColor, _backColor);
                                             try { g.DrawLines(new Pen(hatchBrushHighlight), pts2); } finally { hatchBrushHighlight.Dispose(); }
                                         }
                                         if (minMax == 1) {

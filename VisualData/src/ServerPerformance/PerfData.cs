@@ -37,22 +37,22 @@ namespace VisualData.ServerPerformance {
         /// A name without an existing file still gets a cache, so fetched readings create the file
         /// on the first Flush. A null name never writes.
         /// </summary>
-        public PerfData(string fileName, bool cacheRawData, int onlyLaskKB) {
+        public PerfData(string fileName, bool cacheRawData, int onlyLastKB) {
             this.fileName = fileName;
             CacheData = cacheRawData;
             if (fileName != null && File.Exists(fileName)) {
                 newDataCache = new MemoryStream();
                 Stream fileReader = new BufferedStream(File.OpenRead(fileName), 4 * 1048576);
-                // onlyLaskKB cannot be combined with cacheRawData; the combination throws before
+                // onlyLastKB cannot be combined with cacheRawData; the combination throws before
                 // anything is read.
-                if (onlyLaskKB > 0) { // load only last few bytes
+                if (onlyLastKB > 0) { // load only last few bytes
                     if (cacheRawData) {
                         fileReader.Close();
                         throw new ApplicationException("CacheRawData can only be used if you load full data.");
                     }
                     // Counts whole records. If a record were 100 bytes, 64 KB would give 655
                     // records and a seek of 65500 bytes back from the end.
-                    int numRecordsToSkip = onlyLaskKB * 1024 / PerfItem.SizeOf;
+                    int numRecordsToSkip = onlyLastKB * 1024 / PerfItem.SizeOf;
                     long skipBytes = -numRecordsToSkip * PerfItem.SizeOf;
                     // A file shorter than the window is read from its start.
                     if (fileReader.Length > -skipBytes)
@@ -125,7 +125,7 @@ namespace VisualData.ServerPerformance {
             string url;
             // Appends to an existing query string when the base URL already has one.
             string divider = baseUrl.IndexOf('?') >= 0 ? "&" : "?";
-            if (fileName == null && LastID == -1 || ForceResync == true) {
+            if (fileName == null && LastID == -1 || ForceResync) {
                 url = baseUrl + divider + "q=get&maxN=4000" + additionalGetParams;
                 ForceResync = false;
             }
@@ -140,16 +140,15 @@ namespace VisualData.ServerPerformance {
         /// text starts with "Access Denied." are dropped rather than parsed as records.
         /// </summary>
         private int AddNewReadingsInternal(string url) {
-            WebRequest req = WebRequest.Create(url);
-            HttpWebRequest httpReq = req as HttpWebRequest;
+            HttpWebRequest httpReq = WebRequest.Create(url) as HttpWebRequest;
             httpReq.ReadWriteTimeout = 10000;
             httpReq.Timeout = 10000;
             WebResponse resp = httpReq.GetResponse();
             Stream reader = resp.GetResponseStream();
             MemoryStream outStream = new MemoryStream();
-            int bufferLngth = 1024;
+            int bufferLength = 1024;
             // since we cannot intercept access denied message, we preview it here when data flow is already started
-            Byte[] buffer = new byte[bufferLngth];
+            Byte[] buffer = new byte[bufferLength];
             bool readAccessDenied = false;
             // closed also when reading fails, so the connection is given back
             try {
@@ -158,7 +157,7 @@ namespace VisualData.ServerPerformance {
                     if (readBytes <= 0) break;
                     // preview
                     try {
-                        string strBuffer = Encoding.ASCII.GetString(buffer, 0, bufferLngth); // do not translate only header
+                        string strBuffer = Encoding.ASCII.GetString(buffer, 0, bufferLength); // do not translate only header
                         if (strBuffer.StartsWith("Access Denied.")) { readAccessDenied = true; continue; }
                     } catch { } // we dont know what we received, maybe it is binary legal data
                     outStream.Write(buffer, 0, readBytes);
