@@ -345,8 +345,8 @@ namespace VisualDataServerMonitor
             this.Name = "OverviewForm";
             this.Text = "Performance Overview";
             this.StyleChanged += new System.EventHandler(this.OverviewForm_StyleChanged);
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.Layout += new System.Windows.Forms.LayoutEventHandler(this.Form1_Layout);
+            this.Load += new System.EventHandler(this.OverviewForm_Load);
+            this.Layout += new System.Windows.Forms.LayoutEventHandler(this.OverviewForm_Layout);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.OverviewForm_FormClosed);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OverviewForm_FormClosing);
             this.Resize += new System.EventHandler(this.OverviewForm_Resize);
@@ -620,7 +620,7 @@ namespace VisualDataServerMonitor
         private void UpdateStatus()
         {
             StringBuilder msg = new StringBuilder();
-            if (trackBarHorizontalZoom.Value>5)
+            if (trackBarHorizontalZoom.Value > Config.AutoUpdateMaxZoom)
             {
                 msg.AppendFormat("Auto-update off. ");
             }
@@ -661,17 +661,15 @@ namespace VisualDataServerMonitor
             // Totals the heights of the visible trackers only. Hidden ones in zoom mode take no
             // space.
             int sum = 0;
-            int h = 0;
             foreach (Control c in panel1.Controls)
             {
                 if (c.Visible && c is ServerTracker)
                 {
-                    h = (c as ServerTracker).Height;
-                    sum += h;
+                    sum += c.Height;
                 }
             }
 
-                int width = -1;
+                int columns = -1;
 
                 
 
@@ -682,30 +680,27 @@ namespace VisualDataServerMonitor
                 {
                     try
                     {
-                        width = int.Parse(textBoxCols.Text);
+                        columns = int.Parse(textBoxCols.Text);
                     }
                     catch { }
 
-                    if (width <= 1 || width > 10)
+                    if (columns <= 1 || columns > 10)
                     {
-                        width = -1;
+                        columns = -1;
                     }
                 }
 
-                if (width == -1)
+                if (columns == -1)
                 {
-                    int h4;
-                    int ch = panel1.ClientRectangle.Height;
-                    ch -= hScrollBar.Height;
-                    h4 = ch;
+                    int usableHeight = panel1.ClientRectangle.Height - hScrollBar.Height;
 
                     // The first estimate is columns = total height / usable height + 1. For
                     // example, 1200 px of graphs in a 400 px panel gives 4.
-                    width = sum / Math.Max(1, h4) + 1;
+                    columns = sum / Math.Max(1, usableHeight) + 1;
 
                     // kept when the scroll bars would take the whole height
-                    if (panel1.ClientRectangle.Height - hScrollBar.Height * width > 0)
-                        width = sum / (panel1.ClientRectangle.Height - hScrollBar.Height * width) + 1;
+                    if (panel1.ClientRectangle.Height - hScrollBar.Height * columns > 0)
+                        columns = sum / (panel1.ClientRectangle.Height - hScrollBar.Height * columns) + 1;
                 }
 
                 panel1.SuspendLayout();
@@ -715,7 +710,7 @@ namespace VisualDataServerMonitor
                     {
                         if (c2 is ServerTracker)
                         {
-                            (c2 as ServerTracker).Width = panel1.ClientRectangle.Width / width - c2.Margin.Horizontal;
+                            (c2 as ServerTracker).Width = panel1.ClientRectangle.Width / columns - c2.Margin.Horizontal;
                         }
                     }
                 }
@@ -890,7 +885,7 @@ UNIX - диски - как получится
         /// SaveSettings calls fired by control changes during startup cannot overwrite the stored
         /// values.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void OverviewForm_Load(object sender, EventArgs e)
         {
             InitForm();
             LoadSettings();
@@ -898,7 +893,7 @@ UNIX - диски - как получится
             UpdateVerticalZoom();
         }
 
-        private void Form1_Layout(object sender, LayoutEventArgs e)
+        private void OverviewForm_Layout(object sender, LayoutEventArgs e)
         {
             ScrollAllToRight();
             QueueUpdateLayout();

@@ -30,7 +30,7 @@ namespace VisualDataServerMonitor
 		private bool updatePendingOK = false;
 		private String readingStatus = null;
 		private bool closed = true;
-		private Color bkColr;
+		private Color labelBackColor;
 		private int zeroLengthUpdates = 0;
 
 		public VisualData.GraphBlock Graph = new VisualData.GraphBlock();
@@ -163,7 +163,7 @@ namespace VisualDataServerMonitor
 
 		private void ServerTracker_Load(object sender, EventArgs e)
 		{
-			bkColr = labelRight.BackColor;
+			labelBackColor = labelRight.BackColor;
 
 			// Turns the URL into a file-name fragment; different URLs that map to the same
 			// fragment share one data file.
@@ -258,7 +258,7 @@ namespace VisualDataServerMonitor
 			else
 			{
 				LastDataReceivedTime = DateTime.Now;
-				labelRight.BackColor = bkColr;
+				labelRight.BackColor = labelBackColor;
 			}
 		}
 
@@ -280,13 +280,13 @@ namespace VisualDataServerMonitor
 							return;
 						}
 
-						String pp = "";
+						String passwordParameter = "";
 						if (Config.Password != null)
 						{
-							pp = "&k=" + Config.Password;
+							passwordParameter = "&k=" + Config.Password;
 						}
 
-						int readLength = Data.AddNewReadings(DataURL, pp);
+						int readLength = Data.AddNewReadings(DataURL, passwordParameter);
 						if (readLength == 0)
 							zeroLengthUpdates++;
 						else
