@@ -327,8 +327,7 @@ namespace SydaRel.API.Forms
             }
             if (areaCache != null)
             {
-                Monitor.Enter(areaCacheLock);
-                try
+                lock (areaCacheLock)
                 {
                     int odX = areaCacheView.X - View.X;
                     int odY = areaCacheView.Y - View.Y;
@@ -337,10 +336,6 @@ namespace SydaRel.API.Forms
                     // bitmap.
                     g.DrawImage(areaCache, new Rectangle(ClientRectangle.Left, ClientRectangle.Top, areaCacheVisible.X, areaCacheVisible.Y),
                         areaCacheVisible.X - odX, areaCacheVisible.Y - odY, areaCacheVisible.X, areaCacheVisible.Y, GraphicsUnit.Pixel);
-                }
-                finally
-                {
-                    Monitor.Exit(areaCacheLock);
                 }
             }
             else
